@@ -1,0 +1,8 @@
+/// <summary>
+/// Scanning_ScanningMethods_ScanningExclusions class.
+/// </summary>
+/// <remarks>
+/// Auto-generated class.
+/// </remarks>
+public partial class Scanning_ScanningMethods_ScanningExclusions {
+}
