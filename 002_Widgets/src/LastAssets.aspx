@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="true" CodeFile="LastAssets.aspx.cs" Inherits="LastAssets" EnableViewState="false" EnableEventValidation="false" enableSessionState="ReadOnly" ResponseEncoding="utf-8"%>
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="LastAssets.aspx.cs" Inherits="LastAssets" EnableViewState="false" EnableEventValidation="false" enableSessionState="ReadOnly" ResponseEncoding="utf-8"%>
 <%@ Import Namespace="System.Data" %>
 <%@ Import Namespace="LS" %>
 

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="true" CodeFile="ScanningExclusions.aspx.cs" Inherits="Scanning_ScanningMethods_ScanningExclusions" %>
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="ScanningExclusions.aspx.cs" Inherits="Scanning_ScanningMethods_ScanningExclusions" %>
 <%@ Import Namespace="System.Data" %>
 <table>
 <thead>

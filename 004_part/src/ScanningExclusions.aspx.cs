@@ -11,13 +11,19 @@ using System.Data.SqlClient;
 
 public partial class Scanning_ScanningMethods_ScanningExclusions : System.Web.UI.Page
 {
+    public System.Data.DataTable IpExclude;
+    public System.Data.DataTable Donotscan;
+    public System.Data.DataTable ExcludeDomain;
+    public System.Data.DataTable ExcludeType;
+    public System.Data.DataTable EventIgnore;
+    public System.Data.DataTable Servers;
+
     /// <summary>
-    /// Nothing runs here; the markup queries each exclusion's scanning servers while rendering, one
-    /// query per listed row.
+    /// Loads the exclusion lists and the scanning servers; the markup queries each exclusion's
+    /// scanning servers while rendering, one query per listed row.
     /// </summary>
     protected void Page_Load(object sender, EventArgs e)
     {
-        
-
+        GARTATRO.WS.Exclude.ScanningExclusions.Load(sender, e, ref IpExclude, ref Donotscan, ref ExcludeDomain, ref ExcludeType, ref EventIgnore, ref Servers);
     }
 }

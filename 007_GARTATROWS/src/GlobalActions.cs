@@ -13,6 +13,7 @@ namespace GARTATRO.WS
     using Microsoft.Win32;
     using Vereyon.Web;
 	using Exceptions;
+    using LS;
     
     public class GlobalActions
     {
