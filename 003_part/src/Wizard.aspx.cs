@@ -22,7 +22,7 @@ public partial class Wizard : LS.NoViewStatePage
     public bool IsDomain;
     public string Currentuser;
 
-    protected new void Page_init(object sender, EventArgs e)
+    protected new void Page_Init(object sender, EventArgs e)
     {
 
         User user = LS.User.Create();
