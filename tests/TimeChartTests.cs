@@ -11,7 +11,7 @@ public class TimeChartTests
         JsonSerializer.Deserialize<Dictionary<string, Dictionary<string, double>>>(Regex.Match(html, "var chartdata = (.*);").Groups[1].Value);
 
     [Fact]
-    public void AssetsFirstSeenAreCountedPerDayWithATotalSeries()
+    public void AssetsFirstSeenAreCountedPerDayWithTotalAndAverageSeries()
     {
         string type = Site.Unique("Type");
         int typeId = new Random().Next(1000, 1000000);
@@ -20,7 +20,7 @@ public class TimeChartTests
             "('b', @p0, CURDATE() - INTERVAL 2 DAY + INTERVAL 5 HOUR), ('c', @p0, CURDATE() + INTERVAL 1 HOUR), ('d', @p0, CURDATE() - INTERVAL 30 DAY)", typeId);
         string page = "TimeChart.aspx?instance=" + Site.Unique("t");
 
-        Site.Save(page, new() { ["report"] = "1", ["charttype"] = "Line", ["timerange"] = "LastWeek", ["chkTotals"] = "on", ["chkShowlegend"] = "on", ["drplegendposition"] = "sw", ["txtheight"] = "250" }, "agent");
+        Site.Save(page, new() { ["report"] = "1", ["charttype"] = "Line", ["timerange"] = "LastWeek", ["chkTotals"] = "on", ["chkAverages"] = "on", ["chkShowlegend"] = "on", ["drplegendposition"] = "sw", ["txtheight"] = "250" }, "agent");
 
         string html = Site.Get(page, "agent");
         var data = ChartData(html);
@@ -29,7 +29,9 @@ public class TimeChartTests
         Assert.Equal(2, data[type][day]);
         Assert.Equal(1, data[type][today]);
         Assert.Equal(0, data[type][DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd")]);
-        Assert.Equal(data.Where(s => s.Key != "Total").Sum(s => s.Value[day]), data["Total"][day]);
+        var reportSeries = data.Where(s => s.Key != "Total" && s.Key != "Average").ToList();
+        Assert.Equal(reportSeries.Sum(s => s.Value[day]), data["Total"][day]);
+        Assert.Equal(data["Total"][day] / reportSeries.Count, data["Average"][day], 6);
         Assert.Contains("$.jqplot.LineRenderer", html);
         Assert.Contains("location: \"sw\"", html);
         Assert.Contains("height: 250px", html);
