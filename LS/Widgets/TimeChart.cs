@@ -119,7 +119,7 @@ namespace LS.Widgets
                 labels.Add(day.ToString(labelFormat, CultureInfo.InvariantCulture));
 
             Data = new Dictionary<string, Dictionary<string, double>>();
-            DataRow chosen = reports.Select("ReportID = " + (reportId == "" ? "0" : int.Parse(reportId).ToString())).FirstOrDefault();
+            DataRow chosen = reports.Rows.Cast<DataRow>().FirstOrDefault(r => r["ReportID"].ToString() == reportId);
             if (chosen == null)
             {
                 Error = "No report is chosen.";
