@@ -255,7 +255,6 @@ namespace GARTATRO.WS
                                     temps = temps + htmlTxt.Substring(endindex, posinsert + 5 - endindex + boundaride.Length);
                                     endindex = posinsert + 5 + boundaride.Length;
                                 }
-                                endindex = endsrc + 1;
                             }
                         }
                         temps = temps + htmlTxt.Substring(endindex, htmlTxt.Length - endindex);
@@ -347,6 +346,7 @@ namespace GARTATRO.WS
                             {
                                 temps += filebackup.Substring(endindex, posinsert + 5 - endindex + tempfooterbd.Length);
                                 endindex = posinsert + 5 + tempfooterbd.Length;
+                                continue;
                             }
                             else
                             {
@@ -532,7 +532,7 @@ namespace GARTATRO.WS
                         int endsrc = 0;
                         string filename = extractcodefromtext(htmlTxt, index, ref endsrc);
                         string src = htmlTxt.Substring(index + 5, endsrc - (index + 5));
-                        string[] srcparts = src.Split('/');
+                        string[] srcparts = src.Split('/', '\\');
                         if (filename == "")
                             filename = srcparts[srcparts.Length - 1];
 
@@ -716,7 +716,7 @@ namespace GARTATRO.WS
                     {
                         using (MemoryStream ms = new System.IO.MemoryStream(Convert.FromBase64String(htmlTxt.Substring(htmlTxt.Substring(posinsert).IndexOf(';') + posinsert + 8, endsrc - (htmlTxt.Substring(posinsert).IndexOf(';') + posinsert + 8)))))
                         {
-                            System.Drawing.Image lsimage = System.Drawing.Image.FromStream(ms);
+                            using System.Drawing.Image lsimage = System.Drawing.Image.FromStream(ms);
                             lsimage.Save(ctx.Server.MapPath("~/helpdesk/") + General.bwd("templatefiles", new string[] { "_" + textId + "_" + filename }));
                         }
                         temps = temps + htmlTxt.Substring(nrlschecked, posinsert + 5 - nrlschecked) + "cid:[draggedimg]@" + filename + "\"";
@@ -782,7 +782,7 @@ namespace GARTATRO.WS
                             inlineImage = new System.IO.MemoryStream(temp.Value);
                             try
                             {
-                                System.Drawing.Image lsimage = System.Drawing.Image.FromStream(inlineImage);
+                                using System.Drawing.Image lsimage = System.Drawing.Image.FromStream(inlineImage);
                                 inlineImage.Position = 0;
                                 colcolumn = temp.Key.Substring(4, temp.Key.LastIndexOf("@", StringComparison.InvariantCulture) - 4);
                                 newsavedfileid = addinlinetodb(inlineImage);
@@ -878,7 +878,7 @@ namespace GARTATRO.WS
                                 {
                                     colcolumn = ctx.Request["inlineattachmentname" + x];
                                     newsavedfileid = addinlinetodb(ms);
-                                    contenttype = ctx.Request["inlineattachment" + x].IndexOf("base64,", StringComparison.InvariantCulture) < 8 ? "application/octet-stream" : ctx.Request["inlineattachment" + x].Substring(5, ctx.Request["inlineattachment" + x].IndexOf("base64,", StringComparison.InvariantCulture) - 7);
+                                    contenttype = ctx.Request["inlineattachment" + x].IndexOf("base64,", StringComparison.InvariantCulture) < 8 ? "application/octet-stream" : ctx.Request["inlineattachment" + x].Substring(5, ctx.Request["inlineattachment" + x].IndexOf("base64,", StringComparison.InvariantCulture) - 6);
                                     if (textType == Enums.TextType.Knowledgebase)
                                     {
                                         DB.ExecuteDataset("INSERT INTO htblknowledgebaseattachments(kbid,fileid,contentid,mediatype,filename) VALUES(@kbid,@fileid,@contentid,@mediatype,@filename)",
@@ -916,7 +916,7 @@ namespace GARTATRO.WS
                                 try
                                 {
                                     RegistryKey rk = Registry.ClassesRoot;
-                                    RegistryKey rk2 = rk.OpenSubKey(Path.GetExtension(GARTATRO.Enums.FolderMethods.GetPath(GARTATRO.Enums.LSFolder.HelpdeskTemplateFiles) + ctx.Request["templateattachment" + locals]));
+                                    using RegistryKey rk2 = rk.OpenSubKey(Path.GetExtension(GARTATRO.Enums.FolderMethods.GetPath(GARTATRO.Enums.LSFolder.HelpdeskTemplateFiles) + ctx.Request["templateattachment" + locals]));
                                     contenttype = rk2.GetValue("Content Type").ToString();
                                 }
                                 catch { }
@@ -1061,6 +1061,7 @@ namespace GARTATRO.WS
                 catch (System.Exception e)
                 {
                     ErrorLogging.LogToFile(e, "Error creating file in helpdesk folder: " + e.Message);
+                    throw;
                 }
             }
 
