@@ -74,17 +74,18 @@ public class SettingsWidgetTests
     }
 
     [Fact]
-    public void RssReaderRefusesARefreshThatIsNotANumberAndKeepsTheSavedSettings()
+    public void RssReaderSavesARefreshThatIsNotANumberAsTheDefaultHour()
     {
         string page = "RssReader.aspx?instance=" + Site.Unique("r"), feed = Feed(2);
-        Site.Save(page, new() { ["FeedUrl"] = feed, ["FeedCount"] = "10", ["layout"] = "2", ["refresh"] = "30" });
+        Site.Save(page, new() { ["FeedUrl"] = "http://127.0.0.1/other", ["FeedCount"] = "10", ["layout"] = "2", ["refresh"] = "30" });
 
-        var (status, _) = Site.Save(page, new() { ["FeedUrl"] = "http://127.0.0.1/other", ["FeedCount"] = "5", ["layout"] = "1", ["refresh"] = "soon" });
+        var (status, _) = Site.Save(page, new() { ["FeedUrl"] = feed, ["FeedCount"] = "5", ["layout"] = "1", ["refresh"] = "soon" });
 
-        Assert.NotEqual(System.Net.HttpStatusCode.OK, status);
+        Assert.Equal(System.Net.HttpStatusCode.OK, status);
         string html = Site.Get(page);
         Assert.Contains("value=\"" + feed + "\"", html);
-        Assert.Contains("value=\"30\"", html);
+        Assert.Contains("value=\"60\"", html);
+        Assert.Contains("location.reload(); }, 3600000)", html);
     }
 
     [Fact]

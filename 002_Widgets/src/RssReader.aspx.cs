@@ -46,9 +46,8 @@ public partial class Controls_RssReader : BaseControl
             // controls.
             State.Add(new XElement("feedcount", HttpContext.Current.Request["FeedCount"]));
             State.Add(new XElement("layout", HttpContext.Current.Request["layout"]));
-            // int.Parse throws on an empty or non-numeric refresh value, so a bad entry stops the
-            // save before SaveState runs.
-            State.Add(new XElement("refresh", int.Parse(refresh.Text.Trim())));
+            // An empty or non-numeric refresh value is saved as the default of 60 minutes.
+            State.Add(new XElement("refresh", int.TryParse(refresh.Text.Trim(), out int minutes) ? minutes : 60));
             SaveState();
             ShowWidget();
         }

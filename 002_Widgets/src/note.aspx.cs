@@ -29,8 +29,8 @@ public class Controls_note : LS.BaseControl
         {
             State = new XElement("state",""); //NOT a new widget anymore BUT a customized widget
 
-            // The text is HTML-decoded before it is stored, and decoded again when shown.
-            State.Add(new XElement("note", Server.HtmlDecode(txtnote.Text)));
+            // The text is stored and shown as typed.
+            State.Add(new XElement("note", txtnote.Text));
 
             SaveState();
         }
@@ -53,7 +53,7 @@ public class Controls_note : LS.BaseControl
             State.Add(new XElement("note", ""));
         }
 
-        string NoteText = Server.HtmlDecode(State.Element("note").Value);
+        string NoteText = State.Element("note").Value;
 
         txtnote.Text = NoteText;
     }
