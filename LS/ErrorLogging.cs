@@ -36,7 +36,7 @@ namespace LS
             Append("errors.log", text + " " + ex);
         }
 
-        public static void bvt(string text)
+        public static void LogConversionError(string text)
         {
             Append("conversion.log", text);
         }

@@ -33,7 +33,7 @@ namespace LS
         /// <summary>
         /// The configured action path (web.config setting ActionPath).
         /// </summary>
-        public static string bwd()
+        public static string ActionPath()
         {
             return ConfigurationManager.AppSettings["ActionPath"] ?? "";
         }
@@ -41,7 +41,7 @@ namespace LS
         /// <summary>
         /// The relative path of parts inside folder.
         /// </summary>
-        public static string bwd(string folder, string[] parts)
+        public static string CombinePath(string folder, string[] parts)
         {
             return Path.Combine(new[] { folder }.Concat(parts).ToArray());
         }

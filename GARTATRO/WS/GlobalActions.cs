@@ -92,7 +92,7 @@ namespace GARTATRO.WS
                     jsreturnobj.Emsg = General.Getaction(dt.Rows[0]["Action"].ToString(), dtasset.Rows[0]["Assetname"].ToString(), dtasset.Rows[0]["Domain"].ToString(), 
                         dtasset.Rows[0]["Username"].ToString(), dtasset.Rows[0]["Userdomain"].ToString(), dtasset.Rows[0]["Serialnumber"].ToString(), 
                         dtasset.Rows[0]["IPAddress"].ToString(), dtasset.Rows[0]["FQDN"].ToString(), dtasset.Rows[0]["Scanserver"].ToString(), dtasset.Rows[0]["Mac"].ToString(), 
-                        dtasset.Rows[0]["DNSName"].ToString(), dtasset.Rows[0]["Assettype"].ToString(), General.bwd(), assetid.ToString(), false);
+                        dtasset.Rows[0]["DNSName"].ToString(), dtasset.Rows[0]["Assettype"].ToString(), General.ActionPath(), assetid.ToString(), false);
                 }
                 else if (methodid == 2)
                 {
@@ -112,7 +112,7 @@ namespace GARTATRO.WS
                     jsreturnobj.Emsg = General.Getuseraction(dt.Rows[0]["Action"].ToString(), userdt.Rows[0]["Username"].ToString(), userdt.Rows[0]["Userdomain"].ToString(),
                         userdt.Rows[0]["Displayname"].ToString(), userdt.Rows[0]["Telephone"].ToString(), userdt.Rows[0]["Fax"].ToString(), userdt.Rows[0]["Mobile"].ToString(),
                         userdt.Rows[0]["Email"].ToString(), userdt.Rows[0]["OU"].ToString(), "CN=" + userdt.Rows[0]["Name"].ToString().Replace(",", "\\,") + "," + userdt.Rows[0]["OU"],
-                         General.bwd());
+                         General.ActionPath());
                 }
             }
             catch (System.Exception ex)
@@ -717,7 +717,7 @@ namespace GARTATRO.WS
                         using (MemoryStream ms = new System.IO.MemoryStream(Convert.FromBase64String(htmlTxt.Substring(htmlTxt.Substring(posinsert).IndexOf(';') + posinsert + 8, endsrc - (htmlTxt.Substring(posinsert).IndexOf(';') + posinsert + 8)))))
                         {
                             using System.Drawing.Image lsimage = System.Drawing.Image.FromStream(ms);
-                            lsimage.Save(ctx.Server.MapPath("~/helpdesk/") + General.bwd("templatefiles", new string[] { "_" + textId + "_" + filename }));
+                            lsimage.Save(ctx.Server.MapPath("~/helpdesk/") + General.CombinePath("templatefiles", new string[] { "_" + textId + "_" + filename }));
                         }
                         temps = temps + htmlTxt.Substring(nrlschecked, posinsert + 5 - nrlschecked) + "cid:[draggedimg]@" + filename + "\"";
                     }
@@ -980,7 +980,7 @@ namespace GARTATRO.WS
                             string database_filename = textId + "_" + colcolumn;
 
                             if (textType == Enums.TextType.Template)
-                                filecol[j].SaveAs(ctx.Server.MapPath("~/helpdesk/") + General.bwd("templatefiles", new string[] { database_filename }));
+                                filecol[j].SaveAs(ctx.Server.MapPath("~/helpdesk/") + General.CombinePath("templatefiles", new string[] { database_filename }));
                         }
                     }
                 }
@@ -1269,7 +1269,7 @@ namespace GARTATRO.WS
                 {
                     if (node == null || node.Attributes == null)
                     {
-                        ErrorLogging.bvt(String.Concat("Error on KB img conversion from HD ticket - [KBID]:", row["kbid"], " - Fail on img is null."));
+                        ErrorLogging.LogConversionError(String.Concat("Error on KB img conversion from HD ticket - [KBID]:", row["kbid"], " - Fail on img is null."));
                         continue;
                     }
 
@@ -1349,7 +1349,7 @@ namespace GARTATRO.WS
                     else
                     {
                         var objlist = new List<object>() { "Error on KB img conversion from HD ticket - [KBID]:", row["kbid"], " - Fail on src, img tag: ", node.InnerXml };
-                        ErrorLogging.bvt(String.Concat(objlist));
+                        ErrorLogging.LogConversionError(String.Concat(objlist));
                     }
                 }
 
