@@ -17,10 +17,6 @@ namespace GARTATRO.WS
     
     public class GlobalActions
     {
-        public GlobalActions()
-        {
-        }
-
         public static void Load(object sender, System.EventArgs e)
         {
             HttpContext context = HttpContext.Current;
@@ -59,19 +55,15 @@ namespace GARTATRO.WS
         private static void Getaction(HttpContext context)
         {
             DataTable dt;
-            JsReturnObject jsreturnobj;
-
-            HttpContext ctx = HttpContext.Current;
-            jsreturnobj = new JsReturnObject();
-            System.Web.UI.Page page = (System.Web.UI.Page)HttpContext.Current.Handler;
+            JsReturnObject jsreturnobj = new JsReturnObject();
 
             try
             {
-                int methodid = int.Parse(ctx.Request["methodid"]);
-                int actionid = int.Parse(ctx.Request["actionid"]);
-                int assetid = int.Parse(ctx.Request["assetid"]);
-                string userdomain = ctx.Request["userdomain"];
-                string username = ctx.Request["username"];
+                int methodid = int.Parse(context.Request["methodid"]);
+                int actionid = int.Parse(context.Request["actionid"]);
+                int assetid = int.Parse(context.Request["assetid"]);
+                string userdomain = context.Request["userdomain"];
+                string username = context.Request["username"];
                 
                 if (methodid == 1)
                 {
@@ -126,7 +118,7 @@ namespace GARTATRO.WS
                 else
                     jsreturnobj.Emsg = ex.Message;
             }
-            page.Response.Write(jsreturnobj.GetJson());
+            context.Response.Write(jsreturnobj.GetJson());
         }
 
         #region internal static void ProccessHtmlTicketInline(ref string htmlTxt, Enums.TextType textType, int textId)
@@ -152,8 +144,8 @@ namespace GARTATRO.WS
             {
                 if (textId > 0)
                 {
-                    string filediretory = ctx.Request.Url.GetLeftPart(UriPartial.Authority) + "/Knowledgebase/";
-                    string[] boundaries = new string[] { filediretory + "KnowledgebasePageActions.aspx?action=getattachment&amp;fileuid=",
+                    string filedirectory = ctx.Request.Url.GetLeftPart(UriPartial.Authority) + "/Knowledgebase/";
+                    string[] boundaries = new string[] { filedirectory + "KnowledgebasePageActions.aspx?action=getattachment&amp;fileuid=",
                                     "KnowledgebasePageActions.aspx?action=getattachment&amp;fileuid=",
                                     "KnowledgebasePageActions.aspx?action=getattachment&fileuid=",
                                     "/Knowledgebase/KnowledgebasePageActions.aspx?action=getattachment&amp;fileuid=",
@@ -193,11 +185,11 @@ namespace GARTATRO.WS
                                     kbUsedCIDNames.Add("@cid" + c);
                                     kbParameters.Add(DB.NewDBParameter("@cid" + c, kbDTUsedCIDs[c]));
                                 }
-                                string kbdtUUsedCIDsJoin = String.Join(",", kbUsedCIDNames);
-                                if (string.IsNullOrEmpty(kbdtUUsedCIDsJoin))
-                                    kbdtUUsedCIDsJoin = "''";
+                                string kbUsedCIDsJoin = String.Join(",", kbUsedCIDNames);
+                                if (string.IsNullOrEmpty(kbUsedCIDsJoin))
+                                    kbUsedCIDsJoin = "''";
 
-                                imagedt = DB.ExecuteDataset("SELECT htblknowledgebaseattachments.contentid FROM htblknowledgebaseattachments INNER JOIN htblfiles ON htblknowledgebaseattachments.fileid = htblfiles.fileid WHERE htblfiles.uid=@p1 AND htblknowledgebaseattachments.kbid = @p2 AND htblknowledgebaseattachments.contentid NOT IN (" + kbdtUUsedCIDsJoin + ")",
+                                imagedt = DB.ExecuteDataset("SELECT htblknowledgebaseattachments.contentid FROM htblknowledgebaseattachments INNER JOIN htblfiles ON htblknowledgebaseattachments.fileid = htblfiles.fileid WHERE htblfiles.uid=@p1 AND htblknowledgebaseattachments.kbid = @p2 AND htblknowledgebaseattachments.contentid NOT IN (" + kbUsedCIDsJoin + ")",
                                     kbParameters.ToArray());
                                 if (imagedt.Rows.Count > 0)
                                 {
@@ -220,21 +212,21 @@ namespace GARTATRO.WS
                                     General.PathPrefix() + "helpdesk/HelpdeskActions.aspx?action=getattachement&amp;fileuid=",
                                     "HelpdeskActions.aspx?action=getattachement&amp;fileuid=",
                                     "HelpdeskActions.aspx?action=getattachement&fileuid="};
-                    int buf=0;
-                    foreach (string boundaride in sboundaries)
+                    int boundarynr=0;
+                    foreach (string boundary in sboundaries)
                     {
                         temps = "";
                         endindex = 0;
-                        while ((index = htmlTxt.Substring(endindex, htmlTxt.Length - endindex).IndexOf("src=\"" + boundaride)) > -1)
+                        while ((index = htmlTxt.Substring(endindex, htmlTxt.Length - endindex).IndexOf("src=\"" + boundary)) > -1)
                         {
-                            int posinsert = index + endindex; index = index + endindex + boundaride.Length + 5;
+                            int posinsert = index + endindex; index = index + endindex + boundary.Length + 5;
                             int endsrc = htmlTxt.Substring(index + 15).IndexOf('\"') + index + 15;
-                            int indexfirstamp = htmlTxt.Substring(index + 15).IndexOf(buf == 0 ? "&amp;" : "&", StringComparison.InvariantCulture) + index + 15;
+                            int indexfirstamp = htmlTxt.Substring(index + 15).IndexOf(boundarynr == 0 ? "&amp;" : "&", StringComparison.InvariantCulture) + index + 15;
                             value = htmlTxt.Substring(index, indexfirstamp - index);
                             if (value.Length > 0 && value[0] == '&' || value.Length > 50)
                             {
-                                temps += htmlTxt.Substring(endindex, posinsert + 5 - endindex + boundaride.Length);
-                                endindex = posinsert + 5 + boundaride.Length;
+                                temps += htmlTxt.Substring(endindex, posinsert + 5 - endindex + boundary.Length);
+                                endindex = posinsert + 5 + boundary.Length;
                             }
                             else
                             {
@@ -252,14 +244,14 @@ namespace GARTATRO.WS
                                 }
                                 else
                                 {
-                                    temps = temps + htmlTxt.Substring(endindex, posinsert + 5 - endindex + boundaride.Length);
-                                    endindex = posinsert + 5 + boundaride.Length;
+                                    temps = temps + htmlTxt.Substring(endindex, posinsert + 5 - endindex + boundary.Length);
+                                    endindex = posinsert + 5 + boundary.Length;
                                 }
                             }
                         }
                         temps = temps + htmlTxt.Substring(endindex, htmlTxt.Length - endindex);
                         htmlTxt = temps;
-                        buf++;
+                        boundarynr++;
                     }
                 }
             }
@@ -269,8 +261,8 @@ namespace GARTATRO.WS
             {
                 if (textId != -2)
                 {
-                    string filediretory = ctx.Request.Url.GetLeftPart(UriPartial.Authority) + "/helpdesk/";
-                    string[] boundaries = new string[] { filediretory +
+                    string filedirectory = ctx.Request.Url.GetLeftPart(UriPartial.Authority) + "/helpdesk/";
+                    string[] boundaries = new string[] { filedirectory +
                                     "HelpdeskActions.aspx?action=getattachement&amp;fileuid=",
                                     "HelpdeskActions.aspx?action=getattachement&amp;fileuid=",
                                     "HelpdeskActions.aspx?action=getattachement&fileuid=",};
@@ -397,8 +389,8 @@ namespace GARTATRO.WS
                     {
                         int posinsert = index + endindex; index = index + endindex + tempfooterbd.Value.Length + 5;
                         int endsrc = filebackup.Substring(index + 15).IndexOf('\"') + index + 15;
-                        string valgfooteratts = filebackup.Substring(index, endsrc - index);
-                        if (valgfooteratts.Length > 0 && valgfooteratts[0] == '&' || valgfooteratts.Length > 50)
+                        string fileuid = filebackup.Substring(index, endsrc - index);
+                        if (fileuid.Length > 0 && fileuid[0] == '&' || fileuid.Length > 50)
                         {
                             temps += filebackup.Substring(endindex, posinsert + 5 - endindex + tempfooterbd.Value.Length);
                             endindex = posinsert + 5 + tempfooterbd.Value.Length;
@@ -407,7 +399,7 @@ namespace GARTATRO.WS
                         {
 
                             imagedt = DB.ExecuteDataset("SELECT htblfooterattachements.contentid, htblfooterattachements.fileid, htblfooterattachements.contentid, htblfooterattachements.mediatype, htblfooterattachements.filename, htblfooterattachements.userid  FROM htblfooterattachements INNER JOIN htblfiles ON htblfooterattachements.fileid = htblfiles.fileid WHERE htblfiles.uid=@p1",
-                                DB.NewDBParameter("@p1", valgfooteratts));
+                                DB.NewDBParameter("@p1", fileuid));
                             if (imagedt.Rows.Count > 0)
                             {
                                 useratt = useratt + " AND contentid <> @contentid" + userattParameters.Count;
@@ -638,8 +630,6 @@ namespace GARTATRO.WS
         /// </summary>
         private static void CheckTicketDirectoryExist()
         {
-            HttpContext ctx = HttpContext.Current;
-
             Dictionary<string, string> directories = new Dictionary<string, string>() {
                     { GARTATRO.Enums.FolderMethods.GetPath(GARTATRO.Enums.LSFolder.HelpdeskFiles), "Error creating helpdesk attachments directory." },
                     { GARTATRO.Enums.FolderMethods.GetPath(GARTATRO.Enums.LSFolder.HelpdeskTemplateFiles), "Error creating template attachments directory." }
@@ -757,15 +747,15 @@ namespace GARTATRO.WS
             System.IO.Stream fileContent;
             int filledvalues;
             int x;
-            int locals;
+            int templatenr;
             HttpFileCollection ctxFileColl;
             byte[] posted_byte;
             string contenttype;
             int newsavedfileid;
             System.IO.MemoryStream inlineImage;
-            int surroundred;
+            int filledtemplates;
             System.IO.MemoryStream ms;
-            string colcolumn;
+            string filename;
             DataTable imagedt;
 
             if (textType == Enums.TextType.HelpdeskNote || textType == Enums.TextType.Footer ||
@@ -784,42 +774,42 @@ namespace GARTATRO.WS
                             {
                                 using System.Drawing.Image lsimage = System.Drawing.Image.FromStream(inlineImage);
                                 inlineImage.Position = 0;
-                                colcolumn = temp.Key.Substring(4, temp.Key.LastIndexOf("@", StringComparison.InvariantCulture) - 4);
+                                filename = temp.Key.Substring(4, temp.Key.LastIndexOf("@", StringComparison.InvariantCulture) - 4);
                                 newsavedfileid = addinlinetodb(inlineImage);
 
                                 if (textType == Enums.TextType.HelpdeskNote)
                                 {
                                     DB.ExecuteNonQuery("INSERT INTO htblattachements(noteid,fileid,contentid,mediatype,filename) VALUES (@noteid, @fileid,@contentid,@mediatype,@filename)",
                                         DB.NewDBParameter("@noteid", textId), DB.NewDBParameter("@fileid", newsavedfileid),
-                                    DB.NewDBParameter("@contentid", newsavedfileid + "." + newsavedfileid + temp.Key.Substring(4 + colcolumn.Length)),
+                                    DB.NewDBParameter("@contentid", newsavedfileid + "." + newsavedfileid + temp.Key.Substring(4 + filename.Length)),
                                     DB.NewDBParameter("@mediatype", General.GetImageContentType(lsimage)),
-                                    DB.NewDBParameter("@filename", (colcolumn.Length > 256 ? colcolumn.Substring(0, 256) : colcolumn)));
+                                    DB.NewDBParameter("@filename", (filename.Length > 256 ? filename.Substring(0, 256) : filename)));
                                 }
                                 else if (textType == Enums.TextType.EmailTemplate)
                                 {
                                     DB.ExecuteDataset("INSERT INTO htblemailtemplatesattachements(templateid,fileid,contentid,mediatype,filename) VALUES(@templateid,@fileid,@contentid,@mediatype,@filename)",
                                         DB.NewDBParameter("@templateid", textId), DB.NewDBParameter("@fileid", newsavedfileid),
-                                    DB.NewDBParameter("@contentid", newsavedfileid + "." + newsavedfileid + temp.Key.Substring(4 + colcolumn.Length)),
+                                    DB.NewDBParameter("@contentid", newsavedfileid + "." + newsavedfileid + temp.Key.Substring(4 + filename.Length)),
                                     DB.NewDBParameter("@mediatype", General.GetImageContentType(lsimage)),
-                                    DB.NewDBParameter("@filename", (colcolumn.Length > 256 ? colcolumn.Substring(0, 256) : colcolumn)));
+                                    DB.NewDBParameter("@filename", (filename.Length > 256 ? filename.Substring(0, 256) : filename)));
                                 }
                                 else if (textType == Enums.TextType.Knowledgebase)
                                 {
                                     DB.ExecuteDataset("INSERT INTO htblknowledgebaseattachments(kbid,fileid,contentid,mediatype,filename) VALUES(@kbid,@fileid,@contentid,@mediatype,@filename)",
                                         DB.NewDBParameter("@kbid", textId), DB.NewDBParameter("@fileid", newsavedfileid),
-                                    DB.NewDBParameter("@contentid", newsavedfileid + "." + newsavedfileid + temp.Key.Substring(4 + colcolumn.Length)),
+                                    DB.NewDBParameter("@contentid", newsavedfileid + "." + newsavedfileid + temp.Key.Substring(4 + filename.Length)),
                                     DB.NewDBParameter("@mediatype", General.GetImageContentType(lsimage)),
-                                    DB.NewDBParameter("@filename", (colcolumn.Length > 256 ? colcolumn.Substring(0, 256) : colcolumn)));
+                                    DB.NewDBParameter("@filename", (filename.Length > 256 ? filename.Substring(0, 256) : filename)));
                                 }
                                 else
                                 {
                                     DB.ExecuteDataset("INSERT INTO htblfooterattachements(userid,fileid,contentid,mediatype,filename) VALUES(@userid,@fileid,@contentid,@mediatype,@filename)",
                                         DB.NewDBParameter("@userid", (textType == Enums.TextType.GlobalFooter ? DBNull.Value : (object)textId)), DB.NewDBParameter("@fileid", newsavedfileid),
-                                        DB.NewDBParameter("@contentid", newsavedfileid + "." + newsavedfileid + temp.Key.Substring(4 + colcolumn.Length)),
+                                        DB.NewDBParameter("@contentid", newsavedfileid + "." + newsavedfileid + temp.Key.Substring(4 + filename.Length)),
                                         DB.NewDBParameter("@mediatype", General.GetImageContentType(lsimage)),
-                                        DB.NewDBParameter("@filename", (colcolumn.Length > 256 ? colcolumn.Substring(0, 256) : colcolumn)));
+                                        DB.NewDBParameter("@filename", (filename.Length > 256 ? filename.Substring(0, 256) : filename)));
                                 }
-                                drawingImages.Add(temp.Key, "cid:" + newsavedfileid + "." + newsavedfileid + temp.Key.Substring(4 + colcolumn.Length));
+                                drawingImages.Add(temp.Key, "cid:" + newsavedfileid + "." + newsavedfileid + temp.Key.Substring(4 + filename.Length));
                             }
                             finally { inlineImage.Dispose(); }
                         }
@@ -840,23 +830,23 @@ namespace GARTATRO.WS
                         {
                             if (ctxFileColl[j].FileName != "")
                             {
-                                colcolumn = ctxFileColl[j].FileName.IndexOf('\\') > -1 ? ctxFileColl[j].FileName.Substring(ctxFileColl[j].FileName.LastIndexOf('\\') + 1) : ctxFileColl[j].FileName;
+                                filename = ctxFileColl[j].FileName.IndexOf('\\') > -1 ? ctxFileColl[j].FileName.Substring(ctxFileColl[j].FileName.LastIndexOf('\\') + 1) : ctxFileColl[j].FileName;
                                 newsavedfileid = addinlinetodb(fileContent);
 
                                 if (textType == Enums.TextType.Knowledgebase)
                                 {
                                     DB.ExecuteDataset("INSERT INTO htblknowledgebaseattachments(kbid,fileid,contentid,mediatype,filename) VALUES(@kbid,@fileid,@contentid,@mediatype,@filename)",
                                         DB.NewDBParameter("@kbid", textId), DB.NewDBParameter("@fileid", newsavedfileid),
-                                        DB.NewDBParameter("@contentid", (colcolumn.Length > 50 ? colcolumn.Substring(0, 50) : colcolumn) + "@" + newsavedfileid + "." + newsavedfileid),
+                                        DB.NewDBParameter("@contentid", (filename.Length > 50 ? filename.Substring(0, 50) : filename) + "@" + newsavedfileid + "." + newsavedfileid),
                                         DB.NewDBParameter("@mediatype", ctxFileColl[j].ContentType),
-                                        DB.NewDBParameter("@filename", (colcolumn.Length > 256 ? colcolumn.Substring(0, 256) : colcolumn)));
+                                        DB.NewDBParameter("@filename", (filename.Length > 256 ? filename.Substring(0, 256) : filename)));
                                 }
                                 else
                                 {
                                     DB.ExecuteDataset("INSERT INTO htblattachements(noteid,fileid, mediatype, filename, contentid) VALUES(@noteid,@fileid,@mediatype,@filename,@contentid)",
                                         DB.NewDBParameter("@noteid", textId), DB.NewDBParameter("@fileid", newsavedfileid),
                                         DB.NewDBParameter("@contentid", DBNull.Value), DB.NewDBParameter("@mediatype", ctxFileColl[j].ContentType),
-                                        DB.NewDBParameter("@filename", (colcolumn.Length > 256 ? colcolumn.Substring(0, 256) : colcolumn)));
+                                        DB.NewDBParameter("@filename", (filename.Length > 256 ? filename.Substring(0, 256) : filename)));
                                 }
                             }
                         }
@@ -868,30 +858,30 @@ namespace GARTATRO.WS
                 {
                     for (filledvalues = (int)attachementsAndPostedInlineImgs[Enums.TextAttachments.Inline], x = 1; x <= filledvalues; x++)
                     {
-                        int buff = (ctx.Request["inlineattachment" + x] ?? "").IndexOf("base64", StringComparison.InvariantCulture);
-                        if (ctx.Request["inlineattachment" + x] != null && buff > 0)
+                        int base64index = (ctx.Request["inlineattachment" + x] ?? "").IndexOf("base64", StringComparison.InvariantCulture);
+                        if (ctx.Request["inlineattachment" + x] != null && base64index > 0)
                         {
-                            posted_byte = System.Convert.FromBase64String(ctx.Request["inlineattachment" + x].Substring(buff + 7));
+                            posted_byte = System.Convert.FromBase64String(ctx.Request["inlineattachment" + x].Substring(base64index + 7));
                             ms = new System.IO.MemoryStream(posted_byte);
                             {
                                 try
                                 {
-                                    colcolumn = ctx.Request["inlineattachmentname" + x];
+                                    filename = ctx.Request["inlineattachmentname" + x];
                                     newsavedfileid = addinlinetodb(ms);
                                     contenttype = ctx.Request["inlineattachment" + x].IndexOf("base64,", StringComparison.InvariantCulture) < 8 ? "application/octet-stream" : ctx.Request["inlineattachment" + x].Substring(5, ctx.Request["inlineattachment" + x].IndexOf("base64,", StringComparison.InvariantCulture) - 6);
                                     if (textType == Enums.TextType.Knowledgebase)
                                     {
                                         DB.ExecuteDataset("INSERT INTO htblknowledgebaseattachments(kbid,fileid,contentid,mediatype,filename) VALUES(@kbid,@fileid,@contentid,@mediatype,@filename)",
                                             DB.NewDBParameter("@kbid", textId), DB.NewDBParameter("@fileid", newsavedfileid),
-                                            DB.NewDBParameter("@contentid", (colcolumn.Length > 256 ? colcolumn.Substring(0, 256) : colcolumn) + "@" + newsavedfileid + "." + newsavedfileid),
-                                            DB.NewDBParameter("@mediatype", contenttype), DB.NewDBParameter("@filename", (colcolumn.Length > 256 ? colcolumn.Substring(0, 256) : colcolumn)));
+                                            DB.NewDBParameter("@contentid", (filename.Length > 256 ? filename.Substring(0, 256) : filename) + "@" + newsavedfileid + "." + newsavedfileid),
+                                            DB.NewDBParameter("@mediatype", contenttype), DB.NewDBParameter("@filename", (filename.Length > 256 ? filename.Substring(0, 256) : filename)));
                                     }
                                     else
                                     {
                                         DB.ExecuteDataset("INSERT INTO htblattachements(noteid, fileid, mediatype, filename, contentid) VALUES (@noteid,@fileid,@mediatype,@filename,@contentid)",
                                             DB.NewDBParameter("@noteid", textId), DB.NewDBParameter("@fileid", newsavedfileid),
                                             DB.NewDBParameter("@contentid", DBNull.Value), DB.NewDBParameter("@mediatype", contenttype),
-                                            DB.NewDBParameter("@filename", (colcolumn.Length > 256 ? colcolumn.Substring(0, 256) : colcolumn)));
+                                            DB.NewDBParameter("@filename", (filename.Length > 256 ? filename.Substring(0, 256) : filename)));
                                     }
                                 }
                                 finally { ms.Dispose(); }
@@ -902,21 +892,21 @@ namespace GARTATRO.WS
 
                 if (attachementsAndPostedInlineImgs.ContainsKey(Enums.TextAttachments.Template))
                 {
-                    for (surroundred = (int)attachementsAndPostedInlineImgs[Enums.TextAttachments.Template], locals = 1; locals <= surroundred; locals++)
+                    for (filledtemplates = (int)attachementsAndPostedInlineImgs[Enums.TextAttachments.Template], templatenr = 1; templatenr <= filledtemplates; templatenr++)
                     {
-                        if (ctx.Request["templateattachment" + locals] != null
+                        if (ctx.Request["templateattachment" + templatenr] != null
                             && IsPathInFolder(GARTATRO.Enums.FolderMethods.GetPath(GARTATRO.Enums.LSFolder.HelpdeskTemplateFiles),
-                                GARTATRO.Enums.FolderMethods.GetPath(GARTATRO.Enums.LSFolder.HelpdeskTemplateFiles) + ctx.Request["templateattachment" + locals]))
+                                GARTATRO.Enums.FolderMethods.GetPath(GARTATRO.Enums.LSFolder.HelpdeskTemplateFiles) + ctx.Request["templateattachment" + templatenr]))
                         {
-                            using (System.IO.Stream fs = new System.IO.FileStream(GARTATRO.Enums.FolderMethods.GetPath(GARTATRO.Enums.LSFolder.HelpdeskTemplateFiles) + ctx.Request["templateattachment" + locals], System.IO.FileMode.Open, System.IO.FileAccess.Read))
+                            using (System.IO.Stream fs = new System.IO.FileStream(GARTATRO.Enums.FolderMethods.GetPath(GARTATRO.Enums.LSFolder.HelpdeskTemplateFiles) + ctx.Request["templateattachment" + templatenr], System.IO.FileMode.Open, System.IO.FileAccess.Read))
                             {
-                                string temps = ctx.Request["templateattachment" + locals].Substring(ctx.Request["templateattachment" + locals].IndexOf("_", StringComparison.InvariantCulture) + 1);
+                                string attachmentname = ctx.Request["templateattachment" + templatenr].Substring(ctx.Request["templateattachment" + templatenr].IndexOf("_", StringComparison.InvariantCulture) + 1);
                                 int newsaveddbfileid = addinlinetodb(fs);
                                 contenttype = "application/octet-stream";
                                 try
                                 {
                                     RegistryKey rk = Registry.ClassesRoot;
-                                    using RegistryKey rk2 = rk.OpenSubKey(Path.GetExtension(GARTATRO.Enums.FolderMethods.GetPath(GARTATRO.Enums.LSFolder.HelpdeskTemplateFiles) + ctx.Request["templateattachment" + locals]));
+                                    using RegistryKey rk2 = rk.OpenSubKey(Path.GetExtension(GARTATRO.Enums.FolderMethods.GetPath(GARTATRO.Enums.LSFolder.HelpdeskTemplateFiles) + ctx.Request["templateattachment" + templatenr]));
                                     contenttype = rk2.GetValue("Content Type").ToString();
                                 }
                                 catch { }
@@ -924,37 +914,36 @@ namespace GARTATRO.WS
                                 DB.ExecuteDataset("INSERT INTO htblattachements(noteid, fileid, mediatype, filename, contentid) VALUES(@noteid,@fileid,@mediatype,@filename,@contentid)",
                                     DB.NewDBParameter("@noteid", textId), DB.NewDBParameter("@fileid", newsaveddbfileid),
                                     DB.NewDBParameter("@contentid", DBNull.Value), DB.NewDBParameter("@mediatype", contenttype),
-                                    DB.NewDBParameter("@filename", (temps.Length > 256 ? temps.Substring(0, 256) : temps)));
+                                    DB.NewDBParameter("@filename", (attachmentname.Length > 256 ? attachmentname.Substring(0, 256) : attachmentname)));
                             }
                         }
                     }
                 }
                 if (attachementsAndPostedInlineImgs.ContainsKey(Enums.TextAttachments.FromOtherNote))
                 {
-                    newsavedfileid = textId;
-                    foreach (KeyValuePair<string, string> lskvp_noteidfiled in (Dictionary<string, string>)attachementsAndPostedInlineImgs[Enums.TextAttachments.FromOtherNote])
+                    foreach (KeyValuePair<string, string> noteimage in (Dictionary<string, string>)attachementsAndPostedInlineImgs[Enums.TextAttachments.FromOtherNote])
                     {
                         imagedt = DB.ExecuteDataset("SELECT TOP 1 htblfiles.fileid, htblattachements.mediatype, htblattachements.filename FROM htblfiles INNER JOIN htblattachements ON htblattachements.fileid = htblfiles.fileid\r\n                                                                            WHERE htblfiles.uid = @p1",
-                            DB.NewDBParameter("@p1", lskvp_noteidfiled.Value));
+                            DB.NewDBParameter("@p1", noteimage.Value));
                         try
                         {
                             if (textType == Enums.TextType.Knowledgebase)
                             {
                                 DB.ExecuteDataset("INSERT INTO htblknowledgebaseattachments(kbid,fileid,contentid,mediatype,filename) VALUES(@kbid,@fileid,@contentid,@mediatype,@filename)",
                                     DB.NewDBParameter("@kbid", textId), DB.NewDBParameter("@fileid", imagedt.Rows[0]["fileid"]),
-                                    DB.NewDBParameter("@contentid", imagedt.Rows[0]["fileid"] + "." + imagedt.Rows[0]["fileid"] + lskvp_noteidfiled.Key.Substring(4 + lskvp_noteidfiled.Key.Substring(4, lskvp_noteidfiled.Key.IndexOf("@") - 4).Length)),
+                                    DB.NewDBParameter("@contentid", imagedt.Rows[0]["fileid"] + "." + imagedt.Rows[0]["fileid"] + noteimage.Key.Substring(4 + noteimage.Key.Substring(4, noteimage.Key.IndexOf("@") - 4).Length)),
                                     DB.NewDBParameter("@mediatype", imagedt.Rows[0]["mediatype"]),
                                     DB.NewDBParameter("@filename", imagedt.Rows[0]["filename"]));
                             }
                             else
                             {
                                 DB.ExecuteDataset("INSERT INTO htblattachements(noteid,fileid,mediatype,filename,contentid) VALUES(@noteid,@fileid,@mediatype,@filename,@contentid)",
-                                    DB.NewDBParameter("@noteid", newsavedfileid), DB.NewDBParameter("@fileid", imagedt.Rows[0]["fileid"]),
-                                DB.NewDBParameter("@contentid", imagedt.Rows[0]["fileid"] + "." + imagedt.Rows[0]["fileid"] + lskvp_noteidfiled.Key.Substring(4 + lskvp_noteidfiled.Key.Substring(4, lskvp_noteidfiled.Key.IndexOf("@") - 4).Length)),
+                                    DB.NewDBParameter("@noteid", textId), DB.NewDBParameter("@fileid", imagedt.Rows[0]["fileid"]),
+                                DB.NewDBParameter("@contentid", imagedt.Rows[0]["fileid"] + "." + imagedt.Rows[0]["fileid"] + noteimage.Key.Substring(4 + noteimage.Key.Substring(4, noteimage.Key.IndexOf("@") - 4).Length)),
                                 DB.NewDBParameter("@mediatype", imagedt.Rows[0]["mediatype"]),
                                 DB.NewDBParameter("@filename", imagedt.Rows[0]["filename"]));
                             }
-                            drawingImages.Add(lskvp_noteidfiled.Key, "cid:" + imagedt.Rows[0]["fileid"] + "." + imagedt.Rows[0]["fileid"] + lskvp_noteidfiled.Key.Substring(4 + lskvp_noteidfiled.Key.Substring(4, lskvp_noteidfiled.Key.IndexOf("@") - 4).Length));
+                            drawingImages.Add(noteimage.Key, "cid:" + imagedt.Rows[0]["fileid"] + "." + imagedt.Rows[0]["fileid"] + noteimage.Key.Substring(4 + noteimage.Key.Substring(4, noteimage.Key.IndexOf("@") - 4).Length));
                         }
                         catch (Exception ex)
                         {
@@ -966,7 +955,7 @@ namespace GARTATRO.WS
 
             else if (textType == Enums.TextType.Template)
             {
-                string dynamictemplatefolder = (textType == Enums.TextType.Template ? GARTATRO.Enums.FolderMethods.GetPath(GARTATRO.Enums.LSFolder.HelpdeskTemplateFiles) : GARTATRO.Enums.FolderMethods.GetPath(GARTATRO.Enums.LSFolder.KbFiles));
+                string dynamictemplatefolder = GARTATRO.Enums.FolderMethods.GetPath(GARTATRO.Enums.LSFolder.HelpdeskTemplateFiles);
                 int j;
                 HttpFileCollection filecol;
                 if (attachementsAndPostedInlineImgs.ContainsKey(Enums.TextAttachments.FileCollection))
@@ -976,8 +965,8 @@ namespace GARTATRO.WS
                     {
                         if (filecol[j].FileName != "")
                         {
-                            colcolumn = filecol[j].FileName.IndexOf('\\') > -1 ? filecol[j].FileName.Substring(filecol[j].FileName.LastIndexOf('\\') + 1) : filecol[j].FileName;
-                            string database_filename = textId + "_" + colcolumn;
+                            filename = filecol[j].FileName.IndexOf('\\') > -1 ? filecol[j].FileName.Substring(filecol[j].FileName.LastIndexOf('\\') + 1) : filecol[j].FileName;
+                            string database_filename = textId + "_" + filename;
 
                             if (textType == Enums.TextType.Template)
                                 filecol[j].SaveAs(ctx.Server.MapPath("~/helpdesk/") + General.CombinePath("templatefiles", new string[] { database_filename }));
@@ -989,10 +978,10 @@ namespace GARTATRO.WS
                 {
                     for (filledvalues = (int)attachementsAndPostedInlineImgs[Enums.TextAttachments.Inline], x = 1; x <= filledvalues; x++)
                     {
-                        int buff = (ctx.Request["inlineattachment" + x] ?? "").IndexOf("base64", StringComparison.InvariantCulture);
-                        if (ctx.Request["inlineattachment" + x] != null && buff > 0)
+                        int base64index = (ctx.Request["inlineattachment" + x] ?? "").IndexOf("base64", StringComparison.InvariantCulture);
+                        if (ctx.Request["inlineattachment" + x] != null && base64index > 0)
                         {
-                            posted_byte = System.Convert.FromBase64String(ctx.Request["inlineattachment" + x].Substring(buff + 7));
+                            posted_byte = System.Convert.FromBase64String(ctx.Request["inlineattachment" + x].Substring(base64index + 7));
                             string database_filename = textId + "_" + ctx.Request["inlineattachmentname" + x];
                             try
                             {
@@ -1027,35 +1016,31 @@ namespace GARTATRO.WS
             System.Security.Cryptography.SHA1CryptoServiceProvider sha = new System.Security.Cryptography.SHA1CryptoServiceProvider();
             try
             {
-                foreach (byte lstemp in sha.ComputeHash(inlineImage))
+                foreach (byte hashbyte in sha.ComputeHash(inlineImage))
                 {
-                    stringbuild.Append(lstemp.ToString("x2").ToLower());
+                    stringbuild.Append(hashbyte.ToString("x2"));
                 }
             }
             finally { sha.Dispose(); }
 
-            int lsnewfieldid = -1;
+            int lsnewfileid = -1;
             string lsnewhash = Guid.NewGuid().ToString();
             const string query = "SELECT fileid, uid from htblfiles WHERE bithash=@bithash";
             DataTable lshashdt = DB.ExecuteDataset(query, DB.NewDBParameter("@bithash", stringbuild.ToString()));
-            if (lshashdt.Rows.Count != 0) { lsnewhash = lshashdt.Rows[0]["uid"].ToString(); lsnewfieldid = int.Parse(lshashdt.Rows[0]["fileid"].ToString()); }
+            if (lshashdt.Rows.Count != 0) { lsnewhash = lshashdt.Rows[0]["uid"].ToString(); lsnewfileid = int.Parse(lshashdt.Rows[0]["fileid"].ToString()); }
             if (!System.IO.File.Exists(GARTATRO.Enums.FolderMethods.GetPath(GARTATRO.Enums.LSFolder.HelpdeskFiles) + lsnewhash))
             {
                 try
                 {
-                    using (System.IO.MemoryStream newMemStream = new System.IO.MemoryStream())
-                    {
-                        inlineImage.Position = 0; byte[] buffer = new byte[inlineImage.Length];
-                        inlineImage.Read(buffer, 0, (int)inlineImage.Length);
-                        newMemStream.Write(buffer, 0, (int)inlineImage.Length);
+                    inlineImage.Position = 0; byte[] buffer = new byte[inlineImage.Length];
+                    inlineImage.Read(buffer, 0, (int)inlineImage.Length);
 
-                        System.IO.FileStream newFileStream = new System.IO.FileStream(GARTATRO.Enums.FolderMethods.GetPath(GARTATRO.Enums.LSFolder.HelpdeskFiles) + lsnewhash, System.IO.FileMode.CreateNew, System.IO.FileAccess.Write, System.IO.FileShare.None);
-                        try
-                        { newFileStream.Write(buffer, 0, buffer.Length); }
-                        finally
-                        {
-                            newFileStream.Dispose();
-                        }
+                    System.IO.FileStream newFileStream = new System.IO.FileStream(GARTATRO.Enums.FolderMethods.GetPath(GARTATRO.Enums.LSFolder.HelpdeskFiles) + lsnewhash, System.IO.FileMode.CreateNew, System.IO.FileAccess.Write, System.IO.FileShare.None);
+                    try
+                    { newFileStream.Write(buffer, 0, buffer.Length); }
+                    finally
+                    {
+                        newFileStream.Dispose();
                     }
                 }
                 catch (System.Exception e)
@@ -1065,13 +1050,13 @@ namespace GARTATRO.WS
                 }
             }
 
-            if (lsnewfieldid == -1)
+            if (lsnewfileid == -1)
             {
                 const string inqQuery = "INSERT INTO htblfiles(uid, bithash, uploaded) VALUES(@uid, @bithash, GETDATE())";
-                DB.ExecuteInsert(inqQuery, out lsnewfieldid, DB.NewDBParameter("@uid", lsnewhash), DB.NewDBParameter("@bithash", stringbuild.ToString()));
+                DB.ExecuteInsert(inqQuery, out lsnewfileid, DB.NewDBParameter("@uid", lsnewhash), DB.NewDBParameter("@bithash", stringbuild.ToString()));
             }
 
-            return lsnewfieldid;
+            return lsnewfileid;
         }
 
 
@@ -1105,7 +1090,7 @@ namespace GARTATRO.WS
             HtmlParserSharp.SimpleHtmlParser htmlParser = new HtmlParserSharp.SimpleHtmlParser();
             XmlDocument doc = htmlParser.ParseString(row["message"].ToString());
             XmlNodeList nodes = doc.GetElementsByTagName("img");
-            string fileExtension;
+            string kbfilename;
             foreach (XmlNode node in nodes)
             {
                 if (node == null || node.Attributes == null)
@@ -1141,12 +1126,11 @@ namespace GARTATRO.WS
                 {
                     using (System.IO.FileStream fileContent = new System.IO.FileStream(path + temp.Name, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                     {
-                        fileExtension = temp.Name.Substring(temp.Name.IndexOf("_", StringComparison.InvariantCulture) + 1);
+                        kbfilename = temp.Name.Substring(temp.Name.IndexOf("_", StringComparison.InvariantCulture) + 1);
                         int fileid = addinlinetodb(fileContent);
                         string contenttype = "application/octet-stream";
-                        object[] n = { (fileExtension.Length > 50 ? fileExtension.Substring(0, 50) : fileExtension), "@", fileid, ".", fileid };
-                        string contentId = string.Concat(n);
-                        string filename = (fileExtension.Length > 256 ? fileExtension.Substring(0, 256) : fileExtension);
+                        string contentId = string.Concat((kbfilename.Length > 50 ? kbfilename.Substring(0, 50) : kbfilename), "@", fileid, ".", fileid);
+                        string filename = (kbfilename.Length > 256 ? kbfilename.Substring(0, 256) : kbfilename);
                         try
                         {
                             RegistryKey rk = Registry.ClassesRoot;
@@ -1196,7 +1180,7 @@ namespace GARTATRO.WS
             if (System.IO.Directory.Exists(path))
             {
                 string table = "htblknowledgebase";
-                DataTable dt = DB.ExecuteDataset("SELECT kbid, message FROM " + table, new System.Data.IDbDataParameter[0]);
+                DataTable dt = DB.ExecuteDataset("SELECT kbid, message FROM " + table);
                 foreach (DataRow row in dt.Rows)
                 {
                     bool hasConvertedImages = HandleInlineImagesOnTextType(row, path, table);
@@ -1256,8 +1240,8 @@ namespace GARTATRO.WS
             bool hasConvertedImages = false;
             try
             {
-                HtmlParserSharp.SimpleHtmlParser htmlAgility = new HtmlParserSharp.SimpleHtmlParser();
-                XmlDocument doc = htmlAgility.ParseString(row["message"].ToString());
+                HtmlParserSharp.SimpleHtmlParser htmlParser = new HtmlParserSharp.SimpleHtmlParser();
+                XmlDocument doc = htmlParser.ParseString(row["message"].ToString());
 
                 XmlNodeList nodes = doc.GetElementsByTagName("img");
                 string fileuid;
@@ -1348,8 +1332,7 @@ namespace GARTATRO.WS
                     }
                     else
                     {
-                        var objlist = new List<object>() { "Error on KB img conversion from HD ticket - [KBID]:", row["kbid"], " - Fail on src, img tag: ", node.InnerXml };
-                        ErrorLogging.LogConversionError(String.Concat(objlist));
+                        ErrorLogging.LogConversionError(String.Concat("Error on KB img conversion from HD ticket - [KBID]:", row["kbid"], " - Fail on src, img tag: ", node.InnerXml));
                     }
                 }
 
