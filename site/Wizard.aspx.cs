@@ -25,7 +25,7 @@ public partial class Wizard : LS.NoViewStatePage
     protected new void Page_Init(object sender, EventArgs e)
     {
 
-        User user = LS.User.Create();
+        LS.User.Create();
         // The access check runs during init, before Load exposes the server, domain and current
         // user.
         General.CheckWebsiteAccess();
