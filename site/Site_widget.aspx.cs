@@ -25,7 +25,7 @@ public class Widgets_Site : LS.BaseControl
 	public int height = 300;
 	public string title = "Iframe";
 	/// <summary>
-	/// Seven slots, presumably one per weekday when dailyURL is set; the array is passed by ref so
+	/// Seven slots, one per weekday (DayOfWeek order) when dailyURL is set; the array is passed by ref so
 	/// Load may replace it.
 	/// </summary>
 	public string[] URLs = new string[7];
